@@ -1,0 +1,10 @@
+namespace Series_Manager
+{
+    /// <summary>
+    /// Interaction logic for App.xaml
+    /// </summary>
+    public partial class App : System.Windows.Application
+    {
+
+    }
+}
