@@ -498,6 +498,7 @@ namespace Series_Manager
                     sn.Episodes.Add(ep);
 
                 }
+                result.Seasons.Add(sn);
 
                 // This count includes that placeholder season.
                 result.TotalSeasons = result.Seasons.Count;
