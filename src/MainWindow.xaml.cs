@@ -79,7 +79,8 @@ namespace Series_Manager
             {
                 ISBUSY.CurrentStatus = "Idle";
                 // Columns are refitted once a run ends, since names and paths have changed.
-                AutoSizeGridViewColumns(MainListView);
+                if (Program.Settings.AutoSizeColumns)
+                    AutoSizeGridViewColumns(MainListView);
             }
         }
         #endregion
@@ -354,7 +355,8 @@ namespace Series_Manager
         {
             {
                 // Scroll Down
-                MainListView.ScrollIntoView(e.UserState);
+                if (Program.Settings.AutoScroll)
+                    MainListView.ScrollIntoView(e.UserState);
                 // ProgressChanged is raised on the UI thread, so the list and status can be
                 // touched here.
                 ISBUSY.CurrentStatus = "Loading... " + e.ProgressPercentage + "%";
