@@ -57,13 +57,12 @@ namespace Series_Manager
             try
             {
                 XElement feed = XDocument.Load(URL).Root;
-                DownloadLink = (string)feed.Element("Link");
                 NewVersion = new Version((string)feed.Element("Version"));
+                DownloadLink = (string)feed.Element("Link");
                 return true;
             }
             catch (Exception)
             {
-                DownloadLink = null;
                 return false;
             }
         }
