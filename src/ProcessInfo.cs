@@ -230,8 +230,8 @@ namespace Series_Manager
                     // The extension comes from the original file and is appended after formatting,
                     // so space replacement and character stripping never touch it.
                     InputData.NewFileName = Reformat(info, ValidFileResults.Season, ValidFileResults.Episode, ep, FileFormat) + ext;
-                    // The folder pattern keeps path separators: isfolder skips invalid-character
-                    // removal and adds a trailing backslash.
+                    // The folder pattern keeps path separators: isfolder cleans only the show name
+                    // and title, not the whole path, and adds a trailing backslash.
                     InputData.NewFilePath = Reformat(info, ValidFileResults.Season, ValidFileResults.Episode, ep, Program.Settings.FilePathFormat, true);
                 }
                 else
@@ -251,7 +251,7 @@ namespace Series_Manager
         /// <summary>
         /// Expands placeholders in Format. $N is the name after alternate-name mapping, $S/$E the
         /// plain numbers, $S2/$E2 zero-padded to two digits, $T the title, $AD the air date.
-        /// Returns "" when show is null.
+        /// $N and $T lose characters invalid in a file name. Returns "" when show is null.
         /// </summary>
         public string Reformat(ShowInfo show, int seasonnumber, int episodenumber, Episode episode, string Format, bool isfolder = false)
         {
@@ -277,12 +277,12 @@ namespace Series_Manager
 
                 // Two-digit tokens must be replaced before one-digit ones, or "$S2" would become
                 // "1" followed by "2". With season 3, "S$S2" gives "S03".
-                result = Format.Replace("$N", name)
+                result = Format.Replace("$N", RemoveInvalidFilePathCharacters(name))
                               .Replace("$S2", seasonnumber.ToString("d2"))
                               .Replace("$S", seasonnumber.ToString())
                               .Replace("$E2", episodenumber.ToString("d2"))
                               .Replace("$E", episodenumber.ToString())
-                              .Replace("$T", episode.Title)
+                              .Replace("$T", RemoveInvalidFilePathCharacters(episode.Title))
                               .Replace("$AD", episode.AirDate).Trim();
 
                 if (Program.Settings.ReplaceSpaces && !isfolder && Program.Settings.ReplaceSpacesWith != String.Empty)
@@ -481,8 +481,9 @@ namespace Series_Manager
 
 
                     // Closes the season being built when the episode's season differs from the
-                    // count so far. The very first add stores the empty placeholder Season(0).
-                    if (result.Seasons.Count != int.Parse(episode.SeasonNumber) + 1)
+                    // count so far, so Seasons[n] is season n. A show without specials starts with
+                    // the empty placeholder Season(0).
+                    if (result.Seasons.Count != int.Parse(episode.SeasonNumber))
                     {
 
                         result.Seasons.Add(sn);
@@ -493,14 +494,14 @@ namespace Series_Manager
                     Episode ep = new Episode();
                     ep.EpisodeNumber = int.Parse(episode.EpisodeNumber);
                     ep.Title = episode.EpisodeName;
-                    ep.SeasonNumber = int.Parse(episode.SeasonNumber) + 1;
+                    ep.SeasonNumber = int.Parse(episode.SeasonNumber);
                     ep.AirDate = episode.FirstAired;
                     sn.Episodes.Add(ep);
 
                 }
                 result.Seasons.Add(sn);
 
-                // This count includes that placeholder season.
+                // This count includes season 0, specials or placeholder.
                 result.TotalSeasons = result.Seasons.Count;
             }
             else

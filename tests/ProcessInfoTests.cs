@@ -10,17 +10,24 @@ namespace SeriesManager.Tests
         public void GetInfoFromTVRageMatchesAndFormatsNameAndFolder()
         {
             FileData file = Dropped("Downloads", "Harbour.Lights.S01E02.720p.AVI");
+            var processinfo = new ProcessInfo();
 
-            new ProcessInfo().GetInfo(file);
+            processinfo.GetInfo(file);
 
             Assert.Equal("Matched", file.Status);
             Assert.Equal("Harbour Lights", file.Description);
             Assert.Equal("Harbour Lights - S01E02 - The Lighthouse Keeper.avi", file.NewFileName);
             Assert.Equal(Root + @"\Harbour Lights\Season 1\", file.NewFilePath);
+
+            // A title in the folder format loses what a folder name can't hold.
+            Program.Settings.FilePathFormat = Root + @"\$N\$T\";
+            FileData titled = Dropped("Downloads", "Harbour.Lights.S01E03.avi");
+            processinfo.GetInfo(titled);
+            Assert.Equal(Root + @"\Harbour Lights\EitherOr\", titled.NewFilePath);
         }
 
         [Fact]
-        public void GetInfoFromTheTVDBKeepsTheLastSeason()
+        public void GetInfoFromTheTVDBKeepsEverySeasonOnce()
         {
             Program.Settings.source = "theTVDB.com";
             FileData file = Dropped("Downloads", "copper valley 3x02.mkv");
@@ -33,6 +40,9 @@ namespace SeriesManager.Tests
             // What the Series Info popup lists: every season above 0.
             ShowInfo show = processinfo.GetInfoFromSource("Copper Valley", "theTVDB.com");
             Assert.Equal(new[] { 1, 2, 3 }, show.Seasons.Select(s => s.SeasonNumber).Where(n => n > 0));
+            // A show without specials.
+            show = processinfo.GetInfoFromSource("The Quiet Hours", "theTVDB.com");
+            Assert.Equal(new[] { 1, 2 }, show.Seasons.Select(s => s.SeasonNumber).Where(n => n > 0));
         }
 
         [Fact]
