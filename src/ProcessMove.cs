@@ -37,9 +37,9 @@ namespace Series_Manager
                 
                 if (File.Exists(NewFilePathAndName))
                 {
-                    // The target is already this file, so a delete here would destroy the only
-                    // copy.
-                    if (NewFilePathAndName == InputData.FileFullPath)
+                    // The target is already this file (Windows paths ignore case), so a delete
+                    // here would destroy the only copy.
+                    if (string.Equals(NewFilePathAndName, InputData.FileFullPath, StringComparison.OrdinalIgnoreCase))
                     {
                         InputData.Status = "Moved";
                         InputData.Description = "No moving necessary";
