@@ -236,10 +236,9 @@ namespace Series_Manager
                 }
 
                 // Start Process
-                object[] param = { filelist, IsMove };
-                // The worker enumerates this live Items or SelectedItems collection, not a copy,
-                // so the list must not change while it runs. Drops, sorting and the row context
-                // menu are all refused while busy, which keeps it unchanged.
+                // The worker gets a copy of the Items or SelectedItems collection, so selecting
+                // other rows while it runs does not change what it works on.
+                object[] param = { new System.Collections.ArrayList(filelist), IsMove };
                 bwProcess.RunWorkerAsync(param);
             }
             // Error
@@ -307,11 +306,13 @@ namespace Series_Manager
 
         /// <summary>
         /// This runs after a normal finish, a cancel or an exception, so the flag is always cleared
-        /// and StartProcess can run again.
+        /// and StartProcess can run again. An exception is shown in an alert.
         /// </summary>
         private void bwProcess_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             ISBUSY.Status = false;
+            if (e.Error != null)
+                ShowMessageWnd(e.Error.Message, true);
         }
 
         private void bwProcess_DoWork(object sender, DoWorkEventArgs e)
@@ -344,7 +345,7 @@ namespace Series_Manager
                         processinfo.GetInfo(data);
 
                 // Get Progress Percent
-                double argPercent = (_FileDataSet.Count - (_FileDataSet.IndexOf(data) + 1))/ (double)_FileDataSet.Count;
+                double argPercent = (filelist.Count - (filelist.IndexOf(data) + 1))/ (double)filelist.Count;
 
                 // Report Progress
                 //get double % 0-1
