@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using Series_Manager;
 
 namespace Series_Manager
 {
@@ -28,7 +27,7 @@ namespace Series_Manager
 
         public ObservableCollection<FileData> FileCollection { get { return _FileDataSet; } }
 
-        public Series_Manager.xmlOnlineUpdate XMLDATA { get { return Program.xmlonlineupdate; } }
+        public xmlOnlineUpdate XMLDATA { get { return Program.xmlonlineupdate; } }
 
         public IsBusy ISBUSY { get { return isbusy; } }
         private IsBusy isbusy = new IsBusy();
@@ -225,7 +224,7 @@ namespace Series_Manager
                 // Build list
                 System.Collections.IList filelist;
                 // OnlySelected with nothing selected falls back to the whole list.
-                if (MainListView.SelectedItems.Count > 0 && OnlySelected != false)
+                if (MainListView.SelectedItems.Count > 0 && OnlySelected)
                 {
                     filelist = MainListView.SelectedItems;
                 }
@@ -258,7 +257,7 @@ namespace Series_Manager
                 GridViewColumnHeader header = e.OriginalSource as GridViewColumnHeader;
                 if (header != null)
                 {
-                    GridViewColumn col = ((GridViewColumnHeader)e.OriginalSource).Column;
+                    GridViewColumn col = header.Column;
 
                     // The icon column sorts by status
                     if (col == gvcIcon) col = gvcStatus;
@@ -354,14 +353,12 @@ namespace Series_Manager
         }
         private void bwProcess_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
-            {
-                // Scroll Down
-                if (Program.Settings.AutoScroll)
-                    MainListView.ScrollIntoView(e.UserState);
-                // ProgressChanged is raised on the UI thread, so the list and status can be
-                // touched here.
-                ISBUSY.CurrentStatus = "Loading... " + e.ProgressPercentage + "%";
-            }
+            // Scroll Down
+            if (Program.Settings.AutoScroll)
+                MainListView.ScrollIntoView(e.UserState);
+            // ProgressChanged is raised on the UI thread, so the list and status can be
+            // touched here.
+            ISBUSY.CurrentStatus = "Loading... " + e.ProgressPercentage + "%";
         }
         #endregion
         #region Program Settings
@@ -533,9 +530,9 @@ namespace Series_Manager
                 }
 
                 MainListViewItemContextMenuMoreInfo.Header = "Get Info";
-                MainListViewItemContextMenuEdit.IsEnabled = IsNotEditable ? false : true;
+                MainListViewItemContextMenuEdit.IsEnabled = !IsNotEditable;
 
-                if (CanGetInfo) MainListViewItemContextMenuMoreInfo.IsEnabled = true; else MainListViewItemContextMenuMoreInfo.IsEnabled = false;
+                MainListViewItemContextMenuMoreInfo.IsEnabled = CanGetInfo;
                 // With several rows Activefiledata is null. Get Info then falls through to
                 // StartProcess for the selection, and Locate stays disabled.
                 Activefiledata = null;
@@ -649,13 +646,13 @@ namespace Series_Manager
                     Activefiledata.Status = "Manual";
                     Activefiledata.Description = txtEditSeriesName.Text;
 
-                    string strFileFormat = Path.GetExtension(Activefiledata.FileName).ToLowerInvariant();
+                    string strFileExtension = Path.GetExtension(Activefiledata.FileName).ToLowerInvariant();
 
                     ShowInfo show = processinfo.CreateFakeShow(txtEditSeriesName.Text, iSeasonNumber, iEpisodeNumber, txtEditEpisodeTitle.Text);
 
                     Episode episode = show.FindEpisode(iSeasonNumber, iEpisodeNumber);
 
-                    Activefiledata.NewFileName = processinfo.Reformat(show, iSeasonNumber, iEpisodeNumber, episode, Program.Settings.FileNameFormat, false) + strFileFormat;
+                    Activefiledata.NewFileName = processinfo.Reformat(show, iSeasonNumber, iEpisodeNumber, episode, Program.Settings.FileNameFormat, false) + strFileExtension;
                     Activefiledata.NewFilePath = processinfo.Reformat(show, iSeasonNumber, iEpisodeNumber, episode, Program.Settings.FilePathFormat, true);
                 }
                 catch (Exception)
@@ -673,13 +670,13 @@ namespace Series_Manager
 
                     fd.Status = "Manual";
                     fd.SeriesName = txtEditSeriesName.Text;
-                    string strFileFormat = Path.GetExtension(fd.FileName).ToLowerInvariant();
+                    string strFileExtension = Path.GetExtension(fd.FileName).ToLowerInvariant();
 
                     ShowInfo show = processinfo.CreateFakeShow(txtEditSeriesName.Text, fd.SeriesSeason, fd.SeriesEpisode, fd.SeriesEpisodeTitle);
 
                     Episode episode = show.FindEpisode(iSeasonNumber, iEpisodeNumber);
 
-                    fd.NewFileName = processinfo.Reformat(show, iSeasonNumber, iEpisodeNumber, episode, Program.Settings.FileNameFormat, false) + strFileFormat;
+                    fd.NewFileName = processinfo.Reformat(show, iSeasonNumber, iEpisodeNumber, episode, Program.Settings.FileNameFormat, false) + strFileExtension;
                     fd.NewFilePath = processinfo.Reformat(show, iSeasonNumber, iEpisodeNumber, episode, Program.Settings.FilePathFormat, true);
                 }
             }
@@ -885,7 +882,6 @@ namespace Series_Manager
             {
                 _FileDataSet.Remove(data);
             }
-            mlist = null;
         }
         #endregion
 
@@ -895,12 +891,12 @@ namespace Series_Manager
 
         private void popupCloseButton_Click(object sender, RoutedEventArgs e)
         {
-            var tt = (Button)sender;
+            var button = (Button)sender;
 
             // Shared by the Close buttons of both popups.
-            var pp = UIHelper.GetLogicalParent<Popup>(tt);
+            var popup = UIHelper.GetLogicalParent<Popup>(button);
 
-            pp.IsOpen = false;
+            popup.IsOpen = false;
         }
         private void sbUpdateCheck_MouseUp(object sender, MouseButtonEventArgs e)
         {
@@ -935,8 +931,6 @@ namespace Series_Manager
             // Modal: returns only after the message window is closed.
             pWnd.ShowDialog();
         }
-        private delegate void NoArgDelegate();
-
         private void btnAddFile_Click(object sender, RoutedEventArgs e)
         {
 
@@ -944,38 +938,38 @@ namespace Series_Manager
 
         private void ButtonSharedContextMenuSelected_Click(object sender, RoutedEventArgs e)
         {
-            var test = (MenuItem)sender;
-            var parent = (ContextMenu)test.Parent;
+            var menuitem = (MenuItem)sender;
+            var parent = (ContextMenu)menuitem.Parent;
 
             // PlacementTarget is the button set in btnGetInfo_Click or btnMove_Click, which picks
             // the action.
             if (parent.PlacementTarget != null && parent.PlacementTarget.GetType() == typeof(Button))
             {
                 // btnGetInfo Selected
-                if ((Button)parent.PlacementTarget == btnGetInfo) StartProcess(false, true);
+                if (parent.PlacementTarget == btnGetInfo) StartProcess(false, true);
                 // btnMove Selected
-                if ((Button)parent.PlacementTarget == btnMove) StartProcess(true, true);
+                if (parent.PlacementTarget == btnMove) StartProcess(true, true);
             }
         }
 
         private void ButtonSharedContextMenuMenuAll_Click(object sender, RoutedEventArgs e)
         {
-            var test = (MenuItem)sender;
-            var parent = (ContextMenu)test.Parent;
+            var menuitem = (MenuItem)sender;
+            var parent = (ContextMenu)menuitem.Parent;
 
             if (parent.PlacementTarget != null && parent.PlacementTarget.GetType() == typeof(Button))
             {
                 // btnGetInfo Selected
-                if ((Button)parent.PlacementTarget == btnGetInfo) StartProcess(false, false);
+                if (parent.PlacementTarget == btnGetInfo) StartProcess(false, false);
                 // btnMove Selected
-                if ((Button)parent.PlacementTarget == btnMove) StartProcess(true, false);
+                if (parent.PlacementTarget == btnMove) StartProcess(true, false);
             }
         }
 
         private void ButtonSharedContextMenuCancel_Click(object sender, RoutedEventArgs e)
         {
-            var test = (MenuItem)sender;
-            var parent = (ContextMenu)test.Parent;
+            var menuitem = (MenuItem)sender;
+            var parent = (ContextMenu)menuitem.Parent;
 
             parent.IsOpen = false;
             MainListView.Focus();
