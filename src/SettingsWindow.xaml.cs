@@ -96,7 +96,7 @@ namespace Series_Manager
             }
 
             // replace file name spaces with
-            ReplaceSpaces.IsChecked = Program.Settings.ReplaceSpaces ? true : false;
+            ReplaceSpaces.IsChecked = Program.Settings.ReplaceSpaces;
             // Assigning Text on a non-editable ComboBox selects the item with matching content; a
             // value not in the list leaves the selection unchanged.
             ReplaceSpacesChar.Text = Program.Settings.ReplaceSpacesWith;
@@ -255,10 +255,9 @@ namespace Series_Manager
             // get the fake episode, so we can get the info we need
             Episode FakeEpisode = FakeShow.FindEpisode(1, 2);
 
-            string newfilename = "";
             // The last argument is false for the file name and true in the path preview. ".avi" is
             // added only so the preview looks like a full file name.
-            newfilename = processinfo.Reformat(FakeShow, 1, 2, FakeEpisode, FileNameFormat.Text,false) + ".avi";
+            string newfilename = processinfo.Reformat(FakeShow, 1, 2, FakeEpisode, FileNameFormat.Text,false) + ".avi";
 
             // replace spaces with character selected
             if (ReplaceSpaces.IsChecked.HasValue && ReplaceSpaces.IsChecked.Value)
@@ -280,10 +279,9 @@ namespace Series_Manager
             // get the fake episode, so we can get the info we need
             Episode FakeEpisode = FakeShow.FindEpisode(1, 2);
 
-            string newfilename = "";
-            newfilename = processinfo.Reformat(FakeShow, 1, 2, FakeEpisode, FilePathFormat.Text,true);
+            string newfilepath = processinfo.Reformat(FakeShow, 1, 2, FakeEpisode, FilePathFormat.Text,true);
 
-            PreviewFilePathFormat.Content = newfilename;
+            PreviewFilePathFormat.Content = newfilepath;
 
         }
 
