@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.ComponentModel;
 using System.Windows;
-using System.Security.Cryptography;
 
 
 
@@ -142,10 +141,6 @@ namespace Series_Manager
         private static string GetUniqueID()
         {
             Guid id = Guid.NewGuid();
-
-            String enc = Convert.ToBase64String(id.ToByteArray());
-            enc = enc.Replace("=", "");
-            enc = enc.Replace("+", "");
 
             return id.ToString();
         }
