@@ -36,12 +36,12 @@ namespace Series_Manager
             set { filecreateddatetime = value; NotifyPropertyChanged("FileCreatedDateTime"); }
         }
 
-        private string newfilname;
+        private string newfilename;
 
         public string NewFileName
         {
-            get { return newfilname; }
-            set { newfilname = value; NotifyPropertyChanged("NewFileName"); }
+            get { return newfilename; }
+            set { newfilename = value; NotifyPropertyChanged("NewFileName"); }
         }
 
         public string FileFullPath { get; set; }
@@ -82,11 +82,9 @@ namespace Series_Manager
             // Copying the handler to a local first means a subscriber removed on another thread
             // cannot leave it null between the check and the call.
             PropertyChangedEventHandler eh = PropertyChanged;
+            if (eh != null)
             {
-                if (eh != null)
-                {
-                    eh(this, new PropertyChangedEventArgs(item));
-                }
+                eh(this, new PropertyChangedEventArgs(item));
             }
         }
 

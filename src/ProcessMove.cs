@@ -69,7 +69,7 @@ namespace Series_Manager
             catch (Exception ex)
             {
                 InputData.Status = "Failed";
-                InputData.Description = "Unable to move file: " + ex.Message.ToString();
+                InputData.Description = "Unable to move file: " + ex.Message;
                 return;
             }
 
