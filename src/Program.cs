@@ -1,9 +1,6 @@
-using Microsoft.Win32;
 using System;
 using System.IO;
 using System.Reflection;
-using System.Security.AccessControl;
-using System.Security.Principal;
 
 
 namespace Series_Manager
